@@ -1,0 +1,40 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.IO;
+using Microsoft.Win32;
+
+namespace peervideo
+{
+    /// <summary>
+    /// Interaction logic for home.xaml
+    /// </summary>
+    public partial class home : Page
+    {
+
+        private int stopper;
+
+        public home()
+        {
+            InitializeComponent();
+        }
+
+
+
+        private void movieexit_Click(object sender, RoutedEventArgs e)         
+        {
+            string exityou=movieex.Text;
+            // A blank name would make the path the movieInfo folder itself, so blank or whitespace
+            // input does nothing.
+            if (string.IsNullOrWhiteSpace(exityou))
+            {
+                return;
+            }
+            // The relative path resolves against the process's current working directory.
+            string deletelocation = @".\peersystem\movieInfo\" + exityou;
+            //If EXIT button is clicked, directory for the movie is deleted.
+            Directory.Delete(deletelocation, true);
+            // Reached only when the recursive delete did not throw.
+            statusmessage.Content = "Movie:"+exityou+" has been deleted";
+        }
+    }
+}
