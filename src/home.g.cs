@@ -444,6 +444,11 @@ namespace peervideo {
             case 10:
             this.movieex = ((System.Windows.Controls.TextBox)(target));
             return;
+            case 11:
+            
+            ((System.Windows.Controls.Button)(target)).Click += new System.Windows.RoutedEventHandler(this.movieexit_Click);
+            
+            return;
             }
             this._contentLoaded = true;
         }

@@ -11,8 +11,6 @@ namespace peervideo
     public partial class home : Page
     {
 
-        private int stopper;
-
         public home()
         {
             InitializeComponent();

@@ -264,8 +264,8 @@ namespace peervideo {
                                 views++;
                                 Encoding utf8 = Encoding.GetEncoding("UTF-8");
                                 StreamWriter writer = new StreamWriter(moviePath, false, utf8);
-                                record = fields[0] + "?" + fields[1] + "?" + fields[2] + "?" + fields[3] + "?" + views.ToString() + "?" + fields[5] + "?" + fields[6] + "?" + fields[7];
-                                writer.WriteLine(record);
+                                record = fields[0] + "?" + fields[1] + "?" + fields[2] + "?" + fields[3] + "?" + views.ToString() + "?" + fields[5] + "?" + fields[6] + "?" + fields[7] + "?" + fields[8];
+                                writer.Write(record);
                                 writer.Close();
                                 result = record;
                             }
