@@ -145,7 +145,7 @@ namespace peervideo {
                                                 string content = reader.ReadToEnd();
                                                 reader.Close();
                                                 string[] fields = content.Split('?');
-                                                if (fields[8] == received[8]) {
+                                                if (fields.Length > 8 && fields[8] == received[8]) {
                                                     duplicate = 1;
                                                 }
                                             }
@@ -179,9 +179,9 @@ namespace peervideo {
                     }
                 } catch {
                     MessageBox.Show("送られてきたデータがおかしいか通信状況が悪いかです");
+                    stopper = 0;
                 }
             }
-            stopper = 0;
         }
         
         private async void nodeconnect_Click(object sender, RoutedEventArgs e) {
@@ -223,6 +223,9 @@ namespace peervideo {
                                     await Task.Delay(100);
                                 }
                                 string received = await request;
+                                if (received == "") {
+                                    throw new IOException();
+                                }
                                 OnRecieve(received);
                                 statusmessage.Content = "受信完了！";
                                 break;
@@ -484,7 +487,7 @@ namespace peervideo {
         
         public class SynchronousSocketClient {
             public static string StartClient(string data, string ip) {
-                byte[] buffer = new byte[536870912];
+                byte[] buffer = new byte[1048576];
                 string response = "";
                 try {
                     IPAddress address = IPAddress.Parse(ip);
@@ -496,15 +499,18 @@ namespace peervideo {
                         byte[] message = Encoding.UTF8.GetBytes(data + "<EOF>");
                         client.Send(message);
                         try {
+                            Decoder decoder = Encoding.UTF8.GetDecoder();
                             int firstCount = client.Receive(buffer);
-                            response = Encoding.UTF8.GetString(buffer, 0, firstCount);
-                            byte[] chunk = new byte[536870912];
+                            char[] text = new char[Encoding.UTF8.GetMaxCharCount(firstCount)];
+                            response = new string(text, 0, decoder.GetChars(buffer, 0, firstCount, text, 0));
+                            byte[] chunk = new byte[1048576];
                             while (response.IndexOf("<EOF>") == -1 || response == "") {
                                 int count = client.Receive(chunk);
                                 if (count == 0) {
                                     break;
                                 }
-                                response += Encoding.UTF8.GetString(chunk, 0, count);
+                                text = new char[Encoding.UTF8.GetMaxCharCount(count)];
+                                response += new string(text, 0, decoder.GetChars(chunk, 0, count, text, 0));
                             }
                             response = response.Replace("<EOF>", "");
                         } catch {
@@ -516,6 +522,8 @@ namespace peervideo {
                         Console.WriteLine("SocketException : {0}", se.ToString());
                     } catch (Exception ex) {
                         Console.WriteLine("Unexpected exception : {0}", ex.ToString());
+                    } finally {
+                        client.Close();
                     }
                 } catch (Exception ex) {
                     Console.WriteLine(ex.ToString());

@@ -30,7 +30,15 @@ namespace peervideo
             // The relative path resolves against the process's current working directory.
             string deletelocation = @".\peersystem\movieInfo\" + exityou;
             //If EXIT button is clicked, directory for the movie is deleted.
-            Directory.Delete(deletelocation, true);
+            try
+            {
+                Directory.Delete(deletelocation, true);
+            }
+            catch
+            {
+                statusmessage.Content = "Movie:" + exityou + " を削除できませんでした";
+                return;
+            }
             // Reached only when the recursive delete did not throw.
             statusmessage.Content = "Movie:"+exityou+" has been deleted";
         }

@@ -39,6 +39,7 @@ namespace peervideo {
                         AsynchronousSocketListener.StartListening();
                     } catch {
                     }
+                    Thread.Sleep(1000);
                 }
             });
             Task.Run(() => {
@@ -159,6 +160,7 @@ namespace peervideo {
                     }
                 } catch (Exception ex) {
                     Console.WriteLine(ex.ToString());
+                    listener.Close();
                 }
             }
             
@@ -176,7 +178,8 @@ namespace peervideo {
                 Socket handler = state.workSocket;
                 int bytesRead = handler.EndReceive(ar);
                 if (bytesRead > 0) {
-                    state.sb.Append(Encoding.UTF8.GetString(state.buffer, 0, bytesRead));
+                    char[] text = new char[Encoding.UTF8.GetMaxCharCount(bytesRead)];
+                    state.sb.Append(text, 0, state.decoder.GetChars(state.buffer, 0, bytesRead, text, 0));
                     content = state.sb.ToString();
                     if (content.IndexOf("<EOF>") > -1) {
                         Console.WriteLine("Read {0} bytes from socket. \n Data : {1}", content.Length, content);
@@ -186,6 +189,8 @@ namespace peervideo {
                         return;
                     }
                     handler.BeginReceive(state.buffer, 0, StateObject.BufferSize, SocketFlags.None, new AsyncCallback(ReadCallback), state);
+                } else {
+                    handler.Close();
                 }
             }
             
@@ -263,8 +268,8 @@ namespace peervideo {
                                 int views = int.Parse(fields[4]);
                                 views++;
                                 Encoding utf8 = Encoding.GetEncoding("UTF-8");
-                                StreamWriter writer = new StreamWriter(moviePath, false, utf8);
                                 record = fields[0] + "?" + fields[1] + "?" + fields[2] + "?" + fields[3] + "?" + views.ToString() + "?" + fields[5] + "?" + fields[6] + "?" + fields[7] + "?" + fields[8];
+                                StreamWriter writer = new StreamWriter(moviePath, false, utf8);
                                 writer.Write(record);
                                 writer.Close();
                                 result = record;
@@ -291,9 +296,10 @@ namespace peervideo {
         
         public class StateObject {
             public Socket workSocket;
-            public const int BufferSize = 536870912;
+            public const int BufferSize = 1048576;
             public byte[] buffer = new byte[BufferSize];
             public StringBuilder sb = new StringBuilder();
+            public Decoder decoder = Encoding.UTF8.GetDecoder();
         }
     }
 }
