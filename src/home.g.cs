@@ -91,9 +91,9 @@ namespace peervideo {
                         stopper = 1;
                         statusmessage.Content = "ノードと通信中";
                         string[] pathParts = person.moviepath.Split('|');
-                        string moviepath = Environment.CurrentDirectory;
+                        string root = Environment.CurrentDirectory;
                         int index = 0;
-                        while (File.Exists(moviepath + "\\appdata\\mv" + index.ToString() + ".mvd")) {
+                        while (File.Exists(root + "\\appdata\\mv" + index.ToString() + ".mvd")) {
                             Console.WriteLine("存在します");
                             index++;
                         }
@@ -104,25 +104,25 @@ namespace peervideo {
                                 string ip = Decrypt(addressParts[2], addressParts[1], "YOUR_16_BYTE_KEY");
                                 Task<string> request = Task.Run(() => SynchronousSocketClient.StartClient("v1&mo&" + pathParts[1], ip));
                                 int dots = 0;
-                                string road = "";
+                                string loading = "";
                                 while (true) {
                                     dots++;
                                     if (dots == 4) {
                                         dots = 0;
                                     }
                                     if (dots == 0) {
-                                        road = "";
+                                        loading = "";
                                     }
                                     if (dots == 1) {
-                                        road = "・";
+                                        loading = "・";
                                     }
                                     if (dots == 2) {
-                                        road = "・・";
+                                        loading = "・・";
                                     }
                                     if (dots == 3) {
-                                        road = "・・・";
+                                        loading = "・・・";
                                     }
-                                    statusmessage.Content = "動画データの受信中" + road;
+                                    statusmessage.Content = "動画データの受信中" + loading;
                                     if (request.IsCompleted) {
                                         break;
                                     }
@@ -140,7 +140,7 @@ namespace peervideo {
                                         }
                                         Base64.SaveWithDecode(received[7], playPath);
                                         Task.Run(() => {
-                                            foreach (string stored in Directory.GetFiles(moviepath + "\\appdata", "*.mvd", SearchOption.TopDirectoryOnly)) {
+                                            foreach (string stored in Directory.GetFiles(root + "\\appdata", "*.mvd", SearchOption.TopDirectoryOnly)) {
                                                 StreamReader reader = new StreamReader(stored, Encoding.GetEncoding("UTF-8"));
                                                 string content = reader.ReadToEnd();
                                                 reader.Close();
@@ -150,7 +150,7 @@ namespace peervideo {
                                                 }
                                             }
                                             if (duplicate == 0) {
-                                                File.WriteAllText(moviepath + "\\appdata\\mv" + index.ToString() + ".mvd", response);
+                                                File.WriteAllText(root + "\\appdata\\mv" + index.ToString() + ".mvd", response);
                                             }
                                         });
                                         new player();
@@ -166,7 +166,7 @@ namespace peervideo {
                                 }
                             }
                         } catch {
-                            FileInfo broken = new FileInfo(moviepath + "\\appdata\\mv" + index.ToString() + ".mvd");
+                            FileInfo broken = new FileInfo(root + "\\appdata\\mv" + index.ToString() + ".mvd");
                             if ((broken.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly) {
                                 broken.Attributes = FileAttributes.Normal;
                             }
@@ -198,25 +198,25 @@ namespace peervideo {
                             try {
                                 Task<string> request = Task.Run(() => SynchronousSocketClient.StartClient("v1&li", node));
                                 int dots = 0;
-                                string road = "";
+                                string loading = "";
                                 while (true) {
                                     dots++;
                                     if (dots == 4) {
                                         dots = 0;
                                     }
                                     if (dots == 0) {
-                                        road = "";
+                                        loading = "";
                                     }
                                     if (dots == 1) {
-                                        road = "・";
+                                        loading = "・";
                                     }
                                     if (dots == 2) {
-                                        road = "・・";
+                                        loading = "・・";
                                     }
                                     if (dots == 3) {
-                                        road = "・・・";
+                                        loading = "・・・";
                                     }
-                                    statusmessage.Content = "リストデータの受信中" + road;
+                                    statusmessage.Content = "リストデータの受信中" + loading;
                                     if (request.IsCompleted) {
                                         break;
                                     }

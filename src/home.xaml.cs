@@ -20,15 +20,15 @@ namespace peervideo
 
         private void movieexit_Click(object sender, RoutedEventArgs e)         
         {
-            string exityou=movieex.Text;
+            string moviename=movieex.Text;
             // A blank name would make the path the movieInfo folder itself, so blank or whitespace
             // input does nothing.
-            if (string.IsNullOrWhiteSpace(exityou))
+            if (string.IsNullOrWhiteSpace(moviename))
             {
                 return;
             }
             // The relative path resolves against the process's current working directory.
-            string deletelocation = @".\peersystem\movieInfo\" + exityou;
+            string deletelocation = @".\peersystem\movieInfo\" + moviename;
             //If EXIT button is clicked, directory for the movie is deleted.
             try
             {
@@ -36,11 +36,11 @@ namespace peervideo
             }
             catch
             {
-                statusmessage.Content = "Movie:" + exityou + " を削除できませんでした";
+                statusmessage.Content = "Movie:" + moviename + " を削除できませんでした";
                 return;
             }
             // Reached only when the recursive delete did not throw.
-            statusmessage.Content = "Movie:"+exityou+" has been deleted";
+            statusmessage.Content = "Movie:"+moviename+" has been deleted";
         }
     }
 }
