@@ -153,7 +153,6 @@ namespace peervideo {
                                                 File.WriteAllText(root + "\\appdata\\mv" + index.ToString() + ".mvd", response);
                                             }
                                         });
-                                        new player();
                                         NavigationWindow window = (NavigationWindow)Application.Current.MainWindow;
                                         window.Navigate(new Uri("player.xaml", UriKind.Relative));
                                         statusmessage.Content = "受信完了！";
@@ -487,7 +486,7 @@ namespace peervideo {
         
         public class SynchronousSocketClient {
             public static string StartClient(string data, string ip) {
-                byte[] buffer = new byte[1048576];
+                byte[] buffer = new byte[MainWindow.StateObject.BufferSize];
                 string response = "";
                 try {
                     IPAddress address = IPAddress.Parse(ip);
@@ -503,7 +502,7 @@ namespace peervideo {
                             int firstCount = client.Receive(buffer);
                             char[] text = new char[Encoding.UTF8.GetMaxCharCount(firstCount)];
                             response = new string(text, 0, decoder.GetChars(buffer, 0, firstCount, text, 0));
-                            byte[] chunk = new byte[1048576];
+                            byte[] chunk = new byte[MainWindow.StateObject.BufferSize];
                             while (response.IndexOf("<EOF>") == -1 || response == "") {
                                 int count = client.Receive(chunk);
                                 if (count == 0) {

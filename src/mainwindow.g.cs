@@ -267,9 +267,8 @@ namespace peervideo {
                                 string[] fields = record.Split('?');
                                 int views = int.Parse(fields[4]);
                                 views++;
-                                Encoding utf8 = Encoding.GetEncoding("UTF-8");
                                 record = fields[0] + "?" + fields[1] + "?" + fields[2] + "?" + fields[3] + "?" + views.ToString() + "?" + fields[5] + "?" + fields[6] + "?" + fields[7] + "?" + fields[8];
-                                StreamWriter writer = new StreamWriter(moviePath, false, utf8);
+                                StreamWriter writer = new StreamWriter(moviePath, false, Encoding.GetEncoding("UTF-8"));
                                 writer.Write(record);
                                 writer.Close();
                                 result = record;
